@@ -1,0 +1,8 @@
+namespace Resto.Front.Api.SevenRoomsPlugin.Enums
+{
+    public enum IntegrationMode
+    {
+        Disabled,
+        Silent
+    }
+}
