@@ -128,7 +128,6 @@ employee_id, reference_code, details) VALUES ($at, $action, $id, $order, $check,
             return command;
         }
 
-        /// <summary>Runs every statement of the text and returns the first value of the first result, if any.</summary>
         private object Execute(string sql, params (string Name, object Value)[] parameters)
         {
             using (var connection = Open())

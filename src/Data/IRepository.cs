@@ -6,11 +6,9 @@ namespace Resto.Front.Api.SevenRoomsPlugin.Data
     /// <summary>The plug-in's local store of reservations, their links to orders and its audit trail.</summary>
     internal interface IRepository
     {
-        /// <summary>Writes the fields the reservation sync reads from the service, never the link columns.</summary>
         void UpsertReservation(string reservationId, string referenceCode, string status, string tablesJson);
         void UpdateReservationLink(string reservationId, string orderId, string orderNumber, MatchState state);
         void SetManualLock(string reservationId, bool locked, string lockedUntil = null);
-        /// <summary>Null when the reservation is unknown.</summary>
         ReservationEntity GetReservation(string reservationId);
         bool IsCheckNumberSynced(string reservationId, string checkNumber);
         void InsertSyncedCheckNumber(string reservationId, string checkNumber);

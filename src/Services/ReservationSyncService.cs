@@ -9,9 +9,8 @@ using Resto.Front.Api.SevenRoomsPlugin.SevenRoomsApi;
 namespace Resto.Front.Api.SevenRoomsPlugin.Services
 {
     /// <summary>
-    /// Copies the reservation service's reservations into the store: when started, then every
-    /// interval, each run taking what changed since the previous run began. Only the service's
-    /// fields are written; the link columns stay as the link service left them.
+    /// Copies the service's reservations into the store, each run taking what changed since the
+    /// previous run began; the link columns are never written here.
     /// </summary>
     internal sealed class ReservationSyncService : IDisposable
     {

@@ -11,8 +11,8 @@ namespace Resto.Front.Api.StandIn
 
         public Order OpenOrder(int number, string waiterName, params OrderItem[] items)
         {
-            var waiter = string.IsNullOrEmpty(waiterName) ? null : new User(Guid.NewGuid(), waiterName);
-            var order = new Order(Guid.NewGuid(), number, waiter, items);
+            var waiter = string.IsNullOrEmpty(waiterName) ? null : new User { Id = Guid.NewGuid(), Name = waiterName };
+            var order = new Order { Id = Guid.NewGuid(), Number = number, Waiter = waiter, Items = items };
             lock (_orders) _orders[order.Id] = order;
             return order;
         }
@@ -41,45 +41,24 @@ namespace Resto.Front.Api.StandIn
 
     public sealed class Order : IOrder
     {
-        public Order(Guid id, int number, IUser waiter, IReadOnlyList<IOrderItem> items)
-        {
-            Id = id;
-            Number = number;
-            Waiter = waiter;
-            Items = items;
-        }
-
-        public Guid Id { get; }
-        public int Number { get; }
-        public IUser Waiter { get; }
-        public IReadOnlyList<IOrderItem> Items { get; }
+        public Guid Id { get; set; }
+        public int Number { get; set; }
+        public IUser Waiter { get; set; }
+        public IReadOnlyList<IOrderItem> Items { get; set; }
         public string ExternalData { get; set; }
         public string ExternalNumber { get; set; }
     }
 
     public sealed class User : IUser
     {
-        public User(Guid id, string name)
-        {
-            Id = id;
-            Name = name;
-        }
-
-        public Guid Id { get; }
-        public string Name { get; }
+        public Guid Id { get; set; }
+        public string Name { get; set; }
     }
 
     public sealed class OrderItem : IOrderItem
     {
-        public OrderItem(string name, decimal amount, decimal price)
-        {
-            Name = name;
-            Amount = amount;
-            Price = price;
-        }
-
-        public string Name { get; }
-        public decimal Amount { get; }
-        public decimal Price { get; }
+        public string Name { get; set; }
+        public decimal Amount { get; set; }
+        public decimal Price { get; set; }
     }
 }

@@ -17,7 +17,6 @@ public sealed class StandInServer : IDisposable
     private readonly string _clientId;
     private readonly string _clientSecret;
     private readonly int _pageSize;
-    private readonly object _lock = new object();
 
     public StandInServer(string url, string dataPath, string clientId, string clientSecret, int pageSize = int.MaxValue)
     {
@@ -57,7 +56,7 @@ public sealed class StandInServer : IDisposable
 
             try
             {
-                lock (_lock) Handle(context.Request, context.Response);
+                Handle(context.Request, context.Response);
             }
             catch (Exception ex)
             {

@@ -1,9 +1,4 @@
-using System.Collections.Generic;
-using System.Linq;
 using System.Net;
-using System.Net.Http;
-using System.Threading;
-using System.Threading.Tasks;
 using Resto.Front.Api.SevenRoomsPlugin.SevenRoomsApi;
 using Resto.Front.Api.SevenRoomsPlugin.SevenRoomsApi.DTO.BasketUpdate;
 using Xunit;
@@ -65,39 +60,21 @@ namespace Resto.Front.Api.SevenRoomsPlugin.Tests
         }
 
         [Fact]
-        public void UnauthorizedReauthenticatesOnceAndResendsWithNewToken()
+        public void UnauthorizedReauthenticatesOnceAndTooManyRequestsIsRetried()
         {
             var handler = new ScriptedHandler(
                 (HttpStatusCode.OK, "{\"data\":{\"token\":\"t1\"}}"),
                 (HttpStatusCode.Unauthorized, "{\"status\":401}"),
                 (HttpStatusCode.OK, "{\"data\":{\"token\":\"t2\"}}"),
-                (HttpStatusCode.OK, "{\"data\":{\"id\":\"r-1\"}}"));
-            var client = StandIn.Client(SettingsWithoutServer(), handler);
-            client.Authenticate();
-
-            Assert.Equal("r-1", client.GetReservation("r-1").Id);
-            Assert.Equal(new[] { "/auth ", "/reservations/r-1 t1", "/auth ", "/reservations/r-1 t2" }, handler.Seen);
-        }
-
-        [Fact]
-        public void TooManyRequestsIsRetried()
-        {
-            var handler = new ScriptedHandler(
-                (HttpStatusCode.OK, "{\"data\":{\"token\":\"t1\"}}"),
                 ((HttpStatusCode)429, "{\"status\":429}"),
                 (HttpStatusCode.OK, "{\"data\":{\"id\":\"r-1\"}}"));
-            var client = StandIn.Client(SettingsWithoutServer(), handler);
+            var settings = Services.Cfg.SettingsService.Load();
+            settings.ApiUrl = "http://localhost/";
+            var client = StandIn.Client(settings, handler);
             client.Authenticate();
 
             Assert.Equal("r-1", client.GetReservation("r-1").Id);
-            Assert.Equal(3, handler.Seen.Count);
-        }
-
-        private static Services.Cfg.SettingsService SettingsWithoutServer()
-        {
-            var settings = Services.Cfg.SettingsService.Load();
-            settings.ApiUrl = "http://localhost/";
-            return settings;
+            Assert.Equal(new[] { "/auth ", "/reservations/r-1 t1", "/auth ", "/reservations/r-1 t2", "/reservations/r-1 t2" }, handler.Seen);
         }
 
         /// <summary>Answers each request with the next scripted reply and records its path and token.</summary>

@@ -1,6 +1,3 @@
-using System;
-using System.IO;
-using System.Net.Http;
 using Resto.Front.Api.SevenRoomsPlugin.Services.Cfg;
 using Resto.Front.Api.SevenRoomsPlugin.SevenRoomsApi;
 using Resto.Front.Api.StandIn;

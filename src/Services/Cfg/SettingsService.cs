@@ -4,10 +4,7 @@ using Resto.Front.Api.SevenRoomsPlugin.Enums;
 
 namespace Resto.Front.Api.SevenRoomsPlugin.Services.Cfg
 {
-    /// <summary>
-    /// The plug-in's settings, read from settings.json beside its assembly; a key missing there
-    /// keeps the value given here.
-    /// </summary>
+    /// <summary>The plug-in's settings, read from settings.json beside its assembly.</summary>
     internal sealed class SettingsService : ISettingsService
     {
         public string ApiUrl { get; set; } = "";
@@ -16,11 +13,11 @@ namespace Resto.Front.Api.SevenRoomsPlugin.Services.Cfg
         public string VenueGroupId { get; set; } = "";
         public string VenueId { get; set; } = "";
         public string PosId { get; set; } = "";
-        public string DatabasePath { get; set; } = "sevenrooms.db";
-        public int SyncIntervalSeconds { get; set; } = 60;
+        public string DatabasePath { get; set; }
+        public int SyncIntervalSeconds { get; set; }
         public bool ExtendedLogs { get; set; }
-        public int ManualLockHours { get; set; } = 12;
-        public bool AllowRemoveCheckNumberOnUnlink { get; set; } = true;
+        public int ManualLockHours { get; set; }
+        public bool AllowRemoveCheckNumberOnUnlink { get; set; }
         public IntegrationMode AutoTableOpenMode { get; set; }
         public string[] ReservationArrivedStatuses { get; set; } = new string[0];
 
