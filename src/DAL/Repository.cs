@@ -8,8 +8,7 @@ using Resto.Front.Api.SevenRoomsPlugin.Extensions;
 namespace Resto.Front.Api.SevenRoomsPlugin.DAL
 {
     /// <summary>
-    /// The SQLite store. Each call opens its own connection, so the POS thread, the basket queue
-    /// and the sync can use it at once; the schema is created when the store opens.
+    /// The SQLite store; each call opens its own connection, so several threads can use it.
     /// </summary>
     internal sealed class Repository : IRepository
     {

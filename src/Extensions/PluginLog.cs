@@ -3,9 +3,7 @@ using Newtonsoft.Json;
 
 namespace Resto.Front.Api.SevenRoomsPlugin.Extensions
 {
-    /// <summary>
-    /// The plug-in's log entries; each is always written to the host's log.
-    /// </summary>
+    /// <summary>The plug-in's log entries, always written to the host's log.</summary>
     internal static class PluginLog
     {
         public static void DebugInfo(this ILog log, string message)

@@ -9,8 +9,7 @@ using Resto.Front.Api.SevenRoomsPlugin.SevenRoomsApi.DTO.BasketUpdate;
 namespace Resto.Front.Api.SevenRoomsPlugin.Services
 {
     /// <summary>
-    /// One FIFO queue and one worker thread, so changes reach the reservation service in the order
-    /// they were enqueued. A failed item is logged and the worker goes on with the next.
+    /// One FIFO queue and one worker thread; a failed item is logged and the worker goes on.
     /// </summary>
     internal sealed class BasketUpdateService : IBasketUpdateService, IDisposable
     {

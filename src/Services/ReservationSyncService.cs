@@ -31,7 +31,7 @@ namespace Resto.Front.Api.SevenRoomsPlugin.Services
             _intervalSeconds = intervalSeconds;
         }
 
-        /// <summary>Runs once before returning, so the store is filled when the plug-in is up.</summary>
+        /// <summary>The first run is done before returning.</summary>
         public void Start()
         {
             Tick();
@@ -58,7 +58,7 @@ namespace Resto.Front.Api.SevenRoomsPlugin.Services
             _lastRunStart = startedAt;
         }
 
-        /// <summary>A run still going makes a tick skip; a failed run is logged and tried again at the next tick.</summary>
+        /// <summary>Skipped while a run is going; a failed run is logged and tried again.</summary>
         private void Tick()
         {
             if (!Monitor.TryEnter(_runLock))

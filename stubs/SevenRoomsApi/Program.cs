@@ -11,7 +11,7 @@ var clientId = Arg("--client-id");
 var clientSecret = Arg("--client-secret");
 if (clientId == null || clientSecret == null)
 {
-    Console.Error.WriteLine("usage: SevenRoomsApi --client-id <id> --client-secret <secret> [--url http://127.0.0.1:5080/] [--data reservations.json] [--page-size n]");
+    Console.Error.WriteLine("usage: SevenRoomsApi --client-id ID --client-secret SECRET [--url URL] [--data FILE] [--page-size N]");
     return 1;
 }
 

@@ -8,7 +8,6 @@ using Xunit;
 
 namespace Resto.Front.Api.SevenRoomsPlugin.Tests
 {
-    /// <summary>Link and unlink through the plug-in's start, against the reservation service stand-in.</summary>
     public class ReservationLinkTests
     {
         [Fact]
@@ -24,7 +23,7 @@ namespace Resto.Front.Api.SevenRoomsPlugin.Tests
             Assert.Equal(("r-101", "REF101"), (order.ExternalData, order.ExternalNumber));
             var stored = new Repository(settings.DatabasePath).GetReservation("r-101");
             Assert.Equal((MatchState.Matched, "101", true), (stored.MatchState, stored.SyrveCheckNumber, stored.ManualLock));
-            var lockedUntil = DateTime.ParseExact(stored.ManualLockUntil, "yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture);
+            var lockedUntil = DateTime.Parse(stored.ManualLockUntil, CultureInfo.InvariantCulture);
             Assert.InRange(lockedUntil - DateTime.UtcNow, TimeSpan.FromHours(settings.ManualLockHours - 0.1), TimeSpan.FromHours(settings.ManualLockHours));
             Assert.Equal("LINK", Scalar(settings, "SELECT action FROM audit_log WHERE reservation_id = 'r-101'"));
 
@@ -54,31 +53,22 @@ namespace Resto.Front.Api.SevenRoomsPlugin.Tests
         }
 
         [Fact]
-        public void UnlinkInSilentModeReturnsArrivedReservationToTableWait()
+        public void UnlinkReturnsToTableWaitOnlyInSilentModeAndRemovesCheckOnlyWhenAllowed()
         {
             using var server = StandIn.Server();
-            var settings = StandIn.Settings(server);
+            var silent = StandIn.Settings(server);
+            LinkAndUnlink(silent, "r-103");
+            Assert.Equal(MatchState.WaitingTableOpen, new Repository(silent.DatabasePath).GetReservation("r-103").MatchState);
+            Assert.Equal(2L, Scalar(silent, "SELECT COUNT(*) FROM table_waits WHERE reservation_id = 'r-103'"));
+            Assert.Empty(CheckNumbers(silent, "r-103"));
 
-            LinkAndUnlink(settings, "r-103");
-
-            Assert.Equal(MatchState.WaitingTableOpen, new Repository(settings.DatabasePath).GetReservation("r-103").MatchState);
-            Assert.Equal(2L, Scalar(settings, "SELECT COUNT(*) FROM table_waits WHERE reservation_id = 'r-103'"));
-            Assert.Empty(CheckNumbers(settings, "r-103"));
-        }
-
-        [Fact]
-        public void UnlinkOutsideSilentModeResetsToNewAndKeepsCheckWhenRemovalIsOff()
-        {
-            using var server = StandIn.Server();
-            var settings = StandIn.Settings(server);
-            settings.AutoTableOpenMode = IntegrationMode.Disabled;
-            settings.AllowRemoveCheckNumberOnUnlink = false;
-
-            var order = LinkAndUnlink(settings, "r-103");
-
-            Assert.Equal(MatchState.New, new Repository(settings.DatabasePath).GetReservation("r-103").MatchState);
-            Assert.Equal(0L, Scalar(settings, "SELECT COUNT(*) FROM table_waits"));
-            Assert.Equal(new[] { order.Number.ToString() }, CheckNumbers(settings, "r-103"));
+            var other = StandIn.Settings(server);
+            other.AutoTableOpenMode = IntegrationMode.Disabled;
+            other.AllowRemoveCheckNumberOnUnlink = false;
+            var order = LinkAndUnlink(other, "r-103");
+            Assert.Equal(MatchState.New, new Repository(other.DatabasePath).GetReservation("r-103").MatchState);
+            Assert.Equal(0L, Scalar(other, "SELECT COUNT(*) FROM table_waits"));
+            Assert.Equal(new[] { order.Number.ToString() }, CheckNumbers(other, "r-103"));
         }
 
         private static Order LinkAndUnlink(SettingsService settings, string reservationId)

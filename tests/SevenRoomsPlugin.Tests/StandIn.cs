@@ -5,7 +5,6 @@ using SevenRoomsApi;
 
 namespace Resto.Front.Api.SevenRoomsPlugin.Tests
 {
-    /// <summary>The stand-ins the tests run against: the host's order store and log, and the reservation service.</summary>
     internal static class StandIn
     {
         public static readonly OrderStore Orders = new OrderStore();
@@ -16,7 +15,6 @@ namespace Resto.Front.Api.SevenRoomsPlugin.Tests
             PluginContext.Log = new ConsoleLog();
         }
 
-        /// <summary>A fresh reservation service on a free loopback port, with the shipped settings' credentials.</summary>
         public static StandInServer Server(int pageSize = int.MaxValue)
         {
             var settings = SettingsService.Load();
@@ -24,7 +22,6 @@ namespace Resto.Front.Api.SevenRoomsPlugin.Tests
                 settings.ClientId, settings.ClientSecret, pageSize);
         }
 
-        /// <summary>The shipped settings, pointed at the server and a new temporary store.</summary>
         public static SettingsService Settings(StandInServer server)
         {
             var settings = SettingsService.Load();
@@ -33,7 +30,7 @@ namespace Resto.Front.Api.SevenRoomsPlugin.Tests
             return settings;
         }
 
-        /// <summary>A client whose HttpClient is set up as the plug-in's start sets it up.</summary>
+        /// <summary>The HttpClient is set up as the plug-in's start sets it up.</summary>
         public static SevenRoomsClient Client(ISettingsService settings, HttpMessageHandler handler = null)
         {
             var http = new HttpClient(handler ?? new HttpClientHandler())
