@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
 using Resto.Front.Api.Data.Orders;
@@ -191,8 +192,8 @@ namespace Resto.Front.Api.SevenRoomsPlugin.Services
             if (res == null || string.IsNullOrEmpty(res.TablesJson))
                 return;
 
-            System.Collections.Generic.List<string> tables;
-            try { tables = JsonConvert.DeserializeObject<System.Collections.Generic.List<string>>(res.TablesJson); }
+            List<string> tables;
+            try { tables = JsonConvert.DeserializeObject<List<string>>(res.TablesJson); }
             catch (JsonException ex)
             {
                 PluginLog.DebugWarn(_log, $"Failed to parse tables_json for reservation {reservationId}: {ex.Message}");

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
+using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Resto.Front.Api.SevenRoomsPlugin.Extensions;
 using Resto.Front.Api.SevenRoomsPlugin.SevenRoomsApi.DTO.Auth;
@@ -174,7 +175,7 @@ namespace Resto.Front.Api.SevenRoomsPlugin.SevenRoomsApi
                 // has waited 14 seconds before it throws.
                 var delaySec = (int)Math.Pow(2, attempt + 1);
                 _log.DebugWarn($"Rate limited (429), retrying in {delaySec}s (attempt {attempt + 1}/{MaxRetries})");
-                System.Threading.Tasks.Task.Delay(TimeSpan.FromSeconds(delaySec)).GetAwaiter().GetResult();
+                Task.Delay(TimeSpan.FromSeconds(delaySec)).GetAwaiter().GetResult();
                 (response, body) = DoSend(CreateRetryRequest(method, uri, contentBytes, contentType));
             }
 
